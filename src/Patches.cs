@@ -48,6 +48,16 @@ namespace SurvivalNeeds
         }
     }
 
+    [HarmonyPatch(typeof(ObjectDB), "Awake")]
+    internal static class ObjectDBAwakePatch
+    {
+        // Each ObjectDB that wakes gets the water skin and its recipe.
+        private static void Postfix(ObjectDB __instance)
+        {
+            WaterSkin.Register(__instance);
+        }
+    }
+
     // ---------------------------------------------------------------- exhaustion
 
     [HarmonyPatch(typeof(Player), "UpdateStats", new Type[] { typeof(float) })]
