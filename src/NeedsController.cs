@@ -1,7 +1,6 @@
 using System;
 using BepInEx;
 using UnityEngine;
-using HitCategory = HitData.HitType;
 
 namespace SurvivalNeeds
 {
@@ -111,7 +110,7 @@ namespace SurvivalNeeds
                 hit.m_damage.m_damage = Cfg.StarvationDamage.Value;
                 hit.m_point = p.transform.position;
                 hit.m_dir = Vector3.zero;
-                hit.m_hitType = HitCategory.Undefined;
+                hit.m_hitType = HitData.HitType.Undefined;
                 p.ApplyDamage(hit, true, false);
             }
 
