@@ -297,7 +297,7 @@ namespace SurvivalNeeds
 
             // Tests the raw value, not the smoothed one, so the pulse starts as soon as the need
             // crosses the threshold.
-            bool low = (value / 100f * 100f) < Cfg.LowWarningPercent.Value;
+            bool low = value < Cfg.LowWarningPercent.Value;
             if (low)
             {
                 // pulse runs between 0 and 1. With sin at 6 rad/s, one cycle lasts about 1.05 s.
