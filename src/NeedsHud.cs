@@ -287,9 +287,9 @@ namespace SurvivalNeeds
             if (Mathf.Abs(row.Shown - fraction) < 0.0005f) row.Shown = fraction;
 
             // A minimum visible fill keeps the rounded capsule intact all the way to an empty bar.
-            const float minFraction = 24f / 354f;
-            // 24/354 ≈ 0.068 of the 118-wide track is 8 units, which equals BarH, so the smallest
-            // fill is still a full round cap. Values at or below 0.1% hide the fill entirely.
+            const float minFraction = BarH / BarW;
+            // BarH / BarW ≈ 0.068 of the track is one bar thickness, so the smallest fill is still
+            // a full round cap. Values at or below 0.1% hide the fill entirely.
             float visible = row.Shown <= 0.001f ? 0f : Mathf.Max(row.Shown, minFraction);
 
             row.Fill.anchorMax = new Vector2(visible, 1f);
