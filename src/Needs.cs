@@ -1,3 +1,4 @@
+using System;
 using System.Globalization;
 
 namespace SurvivalNeeds
@@ -29,7 +30,7 @@ namespace SurvivalNeeds
             Energy = Clamp100(Energy);
         }
 
-        private static float Clamp100(float v) => v < 0f ? 0f : v > 100f ? 100f : v;
+        private static float Clamp100(float v) => Math.Clamp(v, 0f, 100f);
 
         public static void SetAll(float value)
         {
