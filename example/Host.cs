@@ -161,19 +161,21 @@ namespace Example
 
         public RectTransform PanelRoot => (RectTransform)Hud.instance.m_rootObject.transform.Find("SurvivalNeedsHud");
 
+        private bool PanelShown => PanelRoot != null && PanelRoot.Find("Panel").gameObject.activeInHierarchy;
+
         public string Panel()
         {
             if (PanelRoot == null) return "panel: not created";
+            if (!PanelShown) return "panel: hidden";
             Vector3 at = PanelRoot.localPosition;
             Vector2 size = ((RectTransform)PanelRoot.Find("Panel")).sizeDelta;
-            if (!PanelRoot.Find("Panel").gameObject.activeInHierarchy) return "panel: hidden";
             return Invariant($"panel: shown at ({at.x:0}, {at.y:0}) size {size.x:0}x{size.y:0} scale {PanelRoot.localScale.x:0.00}");
         }
 
         // The rows from top to bottom, as they stand on the screen.
         public IEnumerable<Transform> PanelRows()
         {
-            if (PanelRoot == null || !PanelRoot.Find("Panel").gameObject.activeInHierarchy) return new Transform[0];
+            if (!PanelShown) return new Transform[0];
             return new[] { "Hunger", "Thirst", "Energy" }.Select(n => PanelRoot.Find("Panel/" + n)).OrderByDescending(r => r.localPosition.y);
         }
 
